@@ -187,8 +187,9 @@ namespace IXVEVO.Omen.Background.RathBg.Tests
                 FpsCounterLocation = FPSCounterLocation.TopLeft
             }, handle);
 
-            Assert.Equal(((uint)0xF4, (uint)0xAFF), WritesOf("D1")[2]);
-            Assert.Equal(((uint)0xF4, (uint)0x1105), WritesOf("D1")[3]);
+            var writes = WritesOf("D1");
+            Assert.Equal(((uint)0xF4, (uint)0xAFF), writes[2]);
+            Assert.Equal(((uint)0xF4, (uint)0x1105), writes[3]);
         }
 
         [Fact]
