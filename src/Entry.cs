@@ -137,26 +137,34 @@ namespace IXVEVO.Omen.Background.RathBg
                         SendBlockMessage(true.ToString());
                     }
 
-                    // Cancellation is checked only between the picture step and the display step,
-                    // so a step already running always finishes.
-                    if (!token.IsCancellationRequested)
+                    try
                     {
-                        ResetPicture();
-                        await Task.Delay(RathBackgroundConst.CommandDelayTime);
-                    }
-                    else
-                    {
-                        // An early return skips the unblock message below.
-                        return;
-                    }
+                        // Cancellation is checked only between the picture step and the display step,
+                        // so a step already running always finishes.
+                        if (!token.IsCancellationRequested)
+                        {
+                            ResetPicture();
+                            await Task.Delay(RathBackgroundConst.CommandDelayTime);
+                        }
+                        else
+                        {
+                            // An early return skips the unblock message below.
+                            return;
+                        }
 
-                    if (!token.IsCancellationRequested)
-                    {
-                        ResetDisplay();
+                        if (!token.IsCancellationRequested)
+                        {
+                            ResetDisplay();
+                        }
+                        else
+                        {
+                            return;
+                        }
                     }
-                    else
+                    catch (Exception e)
                     {
-                        return;
+                        // A failed command ends the run but still reaches the unblock message below.
+                        this.LogError("Rath background error: " + e.Message);
                     }
 
                     if (OmenSessionHelper.IsOmenUiRunning)

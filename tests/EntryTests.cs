@@ -210,6 +210,22 @@ namespace IXVEVO.Omen.Background.RathBg.Tests
         }
 
         [Fact]
+        public void UiRunning_CommandThrows_StillResumedOnBothPipes()
+        {
+            OmenSessionHelper.UiProcessName = Process.GetCurrentProcess().ProcessName;
+            var received = PipeNames.Select(Listen).ToList();
+            // A saved mode outside the mode table makes the picture command throw.
+            MonitorStorageHelper.SetProfileValue("Picture", "PictureMode", (PictureModes)99, "RathF2");
+            AccessoryDisplayHelper.Instance.Connect("F2");
+
+            // Two runs, so that a late "False" from the test before can't stand in for them.
+            new Entry().Initial();
+            new Entry().Initial();
+
+            WaitFor(() => received.All(messages => messages.Count(message => message == Resumed) >= 2));
+        }
+
+        [Fact]
         public void UiNotRunning_NothingIsSentOnThePipes()
         {
             var received = PipeNames.Select(Listen).ToList();
@@ -230,14 +246,24 @@ namespace IXVEVO.Omen.Background.RathBg.Tests
             var token = _stopListening.Token;
             Task.Run(async () =>
             {
+                // The next server is made before a connection is read, so a client that comes meanwhile
+                // waits for it instead of being dropped with the one just read.
+                var server = NewServer(pipeName);
+                using var stop = token.Register(() => server.Dispose());
                 while (!token.IsCancellationRequested)
                 {
-                    using var server = new NamedPipeServerStream(pipeName, PipeDirection.In);
                     await server.WaitForConnectionAsync(token);
-                    received.Enqueue(await new StreamReader(server).ReadLineAsync());
+                    using var connected = server;
+                    server = NewServer(pipeName);
+                    received.Enqueue(await new StreamReader(connected).ReadLineAsync());
                 }
             });
             return received;
+        }
+
+        private static NamedPipeServerStream NewServer(string pipeName)
+        {
+            return new NamedPipeServerStream(pipeName, PipeDirection.In, NamedPipeServerStream.MaxAllowedServerInstances);
         }
 
         private static List<(uint, uint)> WritesOf(string serialNumber)
