@@ -53,7 +53,7 @@ namespace IXVEVO.Omen.Background.RathBg
             {
                 // Storage is keyed by "Rath" plus the serial number, so two monitors of the same
                 // model keep separate settings.
-                MonitorStorageHelper.CreateProfileStorage($"Rath" + AccessoryDisplayHelper.Instance.GetSerialNumber(handle));
+                MonitorStorageHelper.CreateProfileStorage("Rath" + AccessoryDisplayHelper.Instance.GetSerialNumber(handle));
             }
 
             if (DeviceModel.Instance.IsAccessoryAttached(AccessoryEnums.AccessoryType.Monitor))
@@ -75,7 +75,7 @@ namespace IXVEVO.Omen.Background.RathBg
 
             foreach (var handle in AccessoryDisplayHelper.Instance.ConnectedRath)
             {
-                MonitorStorageHelper.CreateProfileStorage($"Rath" + AccessoryDisplayHelper.Instance.GetSerialNumber(handle));
+                MonitorStorageHelper.CreateProfileStorage("Rath" + AccessoryDisplayHelper.Instance.GetSerialNumber(handle));
             }
 
             if (DeviceModel.Instance.IsAccessoryAttached(AccessoryEnums.AccessoryType.Monitor))
@@ -223,7 +223,7 @@ namespace IXVEVO.Omen.Background.RathBg
 
         private void SendBlockMessage(string needBlock)
         {
-            var obj = new PerseusRevMsg { SendParameter = needBlock.ToString() };
+            var obj = new PerseusRevMsg { SendParameter = needBlock };
             foreach (var pipeNameItem in _pipeNameList)
             {
                 // A new client is made for every send and the field keeps only the last one, so it
