@@ -142,7 +142,7 @@ namespace IXVEVO.Omen.Background.RathBg
 
                 if (keyValuePair.Value)
                 {
-                    result |= (uint)1 << index;
+                    result |= 1u << index;
                 }
             }
 
